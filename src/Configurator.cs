@@ -15,6 +15,24 @@ namespace Configurator
         MessageBoxResult Show(string messageBoxText, string caption, MessageBoxButton button, MessageBoxImage boxImage);
     }
 
+    /// <summary>
+    /// DataFeeder's default box: each overload calls the WPF MessageBox.Show of the same shape.
+    /// </summary>
+    public class DefaultMessageBox : IMessageBox
+    {
+        public MessageBoxResult Show(string messageBoxText) => System.Windows.MessageBox.Show(messageBoxText);
+
+        public MessageBoxResult Show(string messageBoxText, string caption) => System.Windows.MessageBox.Show(messageBoxText, caption);
+
+        public MessageBoxResult Show(string messageBoxText, string caption, MessageBoxButton button) => System.Windows.MessageBox.Show(messageBoxText, caption, button);
+
+        public MessageBoxResult Show(string messageBoxText, string caption, MessageBoxButton button, MessageBoxImage boxImage) => System.Windows.MessageBox.Show(messageBoxText, caption, button, boxImage);
+    }
+
+    public interface IPort
+    {
+    }
+
     public interface IViewModel
     {
         bool Visible { get; set; }

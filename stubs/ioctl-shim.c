@@ -1,0 +1,28 @@
+/* Stand-in for a serial port's modem lines on a pseudo-terminal, loaded with LD_PRELOAD: Mono's
+ * SerialPort.Open fails on a pty because TIOCMGET/TIOCMSET/TIOCMBIS/TIOCMBIC give ENOTTY there.
+ * Where those four fail with ENOTTY they succeed, TIOCMGET reading 0; nothing else changes.
+ * Build: gcc -shared -fPIC -o ioctl-shim.so ioctl-shim.c -ldl */
+#define _GNU_SOURCE
+#include <dlfcn.h>
+#include <errno.h>
+#include <stdarg.h>
+#include <sys/ioctl.h>
+
+int ioctl(int fd, unsigned long request, ...)
+{
+    static int (*real_ioctl)(int, unsigned long, ...);
+    va_list args;
+    va_start(args, request);
+    void *arg = va_arg(args, void *);
+    va_end(args);
+    if (!real_ioctl)
+        real_ioctl = (int (*)(int, unsigned long, ...))dlsym(RTLD_NEXT, "ioctl");
+    int result = real_ioctl(fd, request, arg);
+    if (result == -1 && errno == ENOTTY &&
+        (request == TIOCMGET || request == TIOCMSET || request == TIOCMBIS || request == TIOCMBIC)) {
+        if (request == TIOCMGET)
+            *(int *)arg = 0;
+        return 0;
+    }
+    return result;
+}
