@@ -257,9 +257,9 @@ namespace Configurator
                         string regidx = element.GetAttribute("regidx");
                         if (!string.IsNullOrEmpty(region) && !string.IsNullOrEmpty(regidx))
                         {
-                            // int.Parse makes this bind the int WriteByte overload, so a failed
-                            // region select is only shown and the read below still runs.
-                            WriteByte(int.Parse(region), byte.Parse(regidx));
+                            // UInt16.Parse binds the UInt16 WriteByte overload, so a failed region
+                            // select throws and the item is never read from the wrong region.
+                            WriteByte(UInt16.Parse(region), byte.Parse(regidx));
                         }
                         #endregion
 
@@ -364,7 +364,7 @@ namespace Configurator
                         string regidx = element.GetAttribute("regidx");
                         if (!string.IsNullOrEmpty(region) && !string.IsNullOrEmpty(regidx))
                         {
-                            WriteByte(int.Parse(region), byte.Parse(regidx));
+                            WriteByte(UInt16.Parse(region), byte.Parse(regidx));
                         }
                         #endregion
 
@@ -538,7 +538,7 @@ namespace Configurator
                             string regidx = element.GetAttribute("regidx");
                             if (!string.IsNullOrEmpty(region) && !string.IsNullOrEmpty(regidx))
                             {
-                                WriteByte(int.Parse(region), byte.Parse(regidx));
+                                WriteByte(UInt16.Parse(region), byte.Parse(regidx));
                             }
                             #endregion
 
@@ -647,7 +647,7 @@ namespace Configurator
                             string regidx = element.GetAttribute("regidx");
                             if (!string.IsNullOrEmpty(region) && !string.IsNullOrEmpty(regidx))
                             {
-                                WriteByte(int.Parse(region), byte.Parse(regidx));
+                                WriteByte(UInt16.Parse(region), byte.Parse(regidx));
                             }
                             #endregion
 

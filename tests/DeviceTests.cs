@@ -128,6 +128,10 @@ public class DeviceTests : IDisposable
         Assert.Equal(2, feeder.ReadInt32(109));
         Assert.True(feeder.ReadXmlData(items, CancellationToken.None));
         Assert.Equal(3, box.Texts.Count);
+
+        XmlElement[] elsewhere = Items("<project><item number='1' type='uint16' dec='41' mul='1' reg='250' regidx='1'/></project>");
+        Assert.False(feeder.ReadXmlData(elsewhere));
+        Assert.False(elsewhere[0].HasAttribute("read"));
     }
 
     [Fact]
@@ -142,6 +146,7 @@ public class DeviceTests : IDisposable
             <item number='6' type='uint16' dec='77' mul='1' read='5' modify='НЕТ'/>
             <item number='7' type='uint16' dec='78' mul='1' read='abc'/>
             <item number='8' type='uint16' dec='500' mul='1' read='1'/>
+            <item number='9' type='uint16' dec='79' mul='1' read='4' reg='250' regidx='1'/>
         </project>");
         Assert.True(Init());
         feeder.WriteUInt16(77, 11);
@@ -150,11 +155,12 @@ public class DeviceTests : IDisposable
         var steps = new Steps();
         Assert.True(feeder.WriteXmlData(items, steps, true, CancellationToken.None));
         Assert.Equal(new[] { 1, 2, 3, 4, 5, 6 }, steps.Reports);
-        Assert.Single(box.Texts);
+        Assert.Equal(2, box.Texts.Count);
         Assert.Equal(1505, feeder.ReadUInt16(71));
         Assert.Equal(2, feeder.ReadUInt16(61));
         Assert.Equal(11, feeder.ReadUInt16(77));
         Assert.Equal(12, feeder.ReadUInt16(78));
+        Assert.Equal(0, feeder.ReadUInt16(79));
 
         XmlElement[] written = items.Take(5).ToArray();
         string[] values = written.Select(item => item.GetAttribute("read")).ToArray();
