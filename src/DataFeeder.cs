@@ -6,9 +6,7 @@ using System.Xml;
 using System.Threading;
 using System.Windows.Forms;
 using System.IO.Ports;
-using App = System.Windows.Application;
 using System.Globalization;
-using MessageBox = System.Windows.MessageBox;
 
 namespace Configurator
 {
@@ -19,8 +17,8 @@ namespace Configurator
     public class DataFeeder
     {
 		/// <summary>
-		/// Inside this class the field hides the MessageBox using alias, so every Show call goes
-		/// through this replaceable, shared instance.
+		/// Inside this class the field hides WPF's MessageBox, so every Show call goes through this
+		/// replaceable, shared instance.
 		/// </summary>
 		public static IMessageBox MessageBox = new DefaultMessageBox();
 

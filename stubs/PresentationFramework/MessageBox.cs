@@ -8,10 +8,6 @@ namespace System.Windows
 
     public enum MessageBoxResult { None = 0, OK = 1, Cancel = 2, Yes = 6, No = 7 }
 
-    public class Application
-    {
-    }
-
     public static class MessageBox
     {
         public static MessageBoxResult Show(string messageBoxText) => Show(messageBoxText, "");
