@@ -507,11 +507,11 @@ namespace Configurator
                         #endregion
 
                         #region resolve reference
-                        var ModInputAttr = element.GetAttribute("ref");
+                        var refAttr = element.GetAttribute("ref");
 
-                        if (!string.IsNullOrEmpty(ModInputAttr))
+                        if (!string.IsNullOrEmpty(refAttr))
                         {
-                            var node = element.OwnerDocument.SelectSingleNode($"//item[@number='{ModInputAttr}']");
+                            var node = element.OwnerDocument.SelectSingleNode($"//item[@number='{refAttr}']");
                             if (node != null)
                                 element = (XmlElement)node;
                         }
@@ -621,11 +621,11 @@ namespace Configurator
                         #endregion
 
                         #region resolve reference
-                        var ModInputAttr = element.GetAttribute("ref");
+                        var refAttr = element.GetAttribute("ref");
 
-                        if (!string.IsNullOrEmpty(ModInputAttr))
+                        if (!string.IsNullOrEmpty(refAttr))
                         {
-                            var node = element.OwnerDocument.SelectSingleNode($"//item[@number='{ModInputAttr}']");
+                            var node = element.OwnerDocument.SelectSingleNode($"//item[@number='{refAttr}']");
                             if (node != null)
                                 element = (XmlElement)node;
                         }
