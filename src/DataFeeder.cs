@@ -222,9 +222,9 @@ namespace Configurator
             if (!isSetup1) readProp = "read1";
             try
             {
-                // Register 109 selects the parameter set being accessed, written as 1 or 2 like
-                // SetupN. This must precede every item.
-                WriteInt32(109, isSetup1 ? 1 : 2);
+                // Register 109 selects the parameter set being accessed. This must precede every
+                // item.
+                SetChangeingSetup(isSetup1 ? SetupN.Setup1 : SetupN.Setup2);
                 foreach (XmlElement xitem in list)
                 {
                     // Checked before each item and again after region select, so cancelling never
@@ -337,7 +337,7 @@ namespace Configurator
             if (!isSetup1) readProp = "read1";
             try
             {
-                WriteInt32(109, isSetup1 ? 1 : 2);
+                SetChangeingSetup(isSetup1 ? SetupN.Setup1 : SetupN.Setup2);
                 foreach (XmlElement xitem in list)
                 {
                     try
@@ -488,7 +488,7 @@ namespace Configurator
             if (!isSetup1) readProp = "read1";
             try
             {
-                WriteInt32(109, isSetup1 ? 1 : 2);
+                SetChangeingSetup(isSetup1 ? SetupN.Setup1 : SetupN.Setup2);
                 foreach (XmlElement xitem in list)
                 {
                     token.ThrowIfCancellationRequested();
@@ -607,7 +607,7 @@ namespace Configurator
             if (!isSetup1) readProp = "read1";
             try
             {
-                WriteInt32(109, isSetup1 ? 1 : 2);
+                SetChangeingSetup(isSetup1 ? SetupN.Setup1 : SetupN.Setup2);
                 foreach (XmlElement xitem in list)
                 {
                     try
