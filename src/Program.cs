@@ -40,7 +40,7 @@ namespace Configurator
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
 
-            splashscreen.SplashScreen.Instance.Font = new System.Drawing.Font("Tahoma", 12F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel, ((byte)(0)));
+            splashscreen.SplashScreen.Instance.Font = new System.Drawing.Font("Tahoma", 12F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel, 0);
             splashscreen.SplashScreen.SetBackgroundImage(Resources.JALMENEX);
             if (!skipSplash)
                 splashscreen.SplashScreen.BeginDisplay();
